@@ -250,6 +250,11 @@ namespace AlgoXmpXm25
         public bool HasDummySetting { get; set; }
 
         /// <summary>
+        /// Set by Validate: bits 0x08, 0x10 and 0x20 mark Security Registers 1 to 3 as selected.
+        /// </summary>
+        public byte OtpDataFlags { get; set; }
+
+        /// <summary>
         /// Initialize the algorithm settings
         /// </summary>
         public override void Init()

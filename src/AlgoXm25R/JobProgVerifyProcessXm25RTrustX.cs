@@ -15,6 +15,8 @@ namespace AlgoXmpXm25.AlgoXm25R
         [Description("Programming, Certificate Provisioning, and Verify")]
         SecureProgramVerify = 4,
         [Description("Certificate Provisioning and Verify Only")]
-        SecureVerifyOnly = 5
+        SecureVerifyOnly = 5,
+        [Description("Serial Programming, Certificate Provisioning, and Verify")]
+        SecureProgramVerifySerial = 6
     }
 }
