@@ -33,7 +33,7 @@ namespace AlgoApi
 
         public byte[] JedecId { get; set; } = { 0x20, 0x40, 0x15 };
 
-        public byte[] UniqueId { get; set; } = new byte[8];
+        public byte[] UniqueId { get; set; } = System.Security.Cryptography.RandomNumberGenerator.GetBytes(8);
 
         /// <summary>
         /// The slice data the host loaded for the next write or verify.
