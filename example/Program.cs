@@ -7,6 +7,7 @@ using System.Linq;
 using AlgoApi;
 using AlgoDioBase;
 using AlgoXmpXm25.AlgoXm25R;
+using DataIO.Viper.DriverBase.Driver;
 using DataIO.Viper.DriverInterface.Driver;
 using Net.Pkcs11Interop.Common;
 using Net.Pkcs11Interop.HighLevelAPI;
@@ -143,7 +144,7 @@ namespace AlgoXmpXm25.Example
         /// Prints the driver, selects the regions, calls Init and Validate; false on a validation
         /// error.
         /// </summary>
-        private static bool Start(AlgoXm25 algo, int[] regions)
+        public static bool Start(AlgoXm25 algo, int[] regions)
         {
             PrintDriver(algo);
             algo.MemoryRanges.AddRange(regions.Select(region => new MemoryRange { MemoryRegionIndex = region }));
@@ -166,7 +167,7 @@ namespace AlgoXmpXm25.Example
         /// Runs each queued step; the data steps get a slice of each enabled region, with data as
         /// the user's data to program and verify.
         /// </summary>
-        private static void RunQueue(AlgoFpgaApiv04 chip, AlgoXm25 algo, IEnumerable<DriverOperation> queue, byte[] data)
+        public static void RunQueue(AlgoFpgaApiv04 chip, AlgoXm25 algo, IEnumerable<DriverOperation> queue, byte[] data)
         {
             foreach (var step in queue)
             {
@@ -189,18 +190,7 @@ namespace AlgoXmpXm25.Example
                         break;
                     case DriverOperationType.PrimaryRead:
                     case DriverOperationType.Read:
-                        foreach (var region in regions)
-                        {
-                            foreach (var read in region.Operations.OfType<IProduceDataV3>())
-                            {
-                                var slice = new MultiSlice { NumberOfSlices = region.NumberOfPages, Length = region.NumberOfPages * region.SliceSizeBytes };
-                                slice.Data = new byte[slice.Length];
-                                read.BeginRange(region, 0);
-                                read.Read(slice);
-                                read.EndRange();
-                                Console.WriteLine("{0}: {1}", region.Name, Convert.ToHexString(slice.Data));
-                            }
-                        }
+                        regions.ForEach(region => Console.WriteLine("{0}: {1}", region.Name, Convert.ToHexString(ReadRegion(region))));
                         break;
                     case DriverOperationType.EraseCheck:
                         regions.ForEach(region => region.Operations.OfType<IConsumeDataV3>().ToList().ForEach(consume => Consume(chip, region, consume, data)));
@@ -222,10 +212,26 @@ namespace AlgoXmpXm25.Example
         }
 
         /// <summary>
+        /// Reads the whole region through its read step.
+        /// </summary>
+        public static byte[] ReadRegion(MemoryRegionV4 region)
+        {
+            var slice = new MultiSlice { NumberOfSlices = region.NumberOfPages, Length = region.NumberOfPages * region.SliceSizeBytes };
+            slice.Data = new byte[slice.Length];
+            foreach (var read in region.Operations.OfType<IProduceDataV3>())
+            {
+                read.BeginRange(region, 0);
+                read.Read(slice);
+                read.EndRange();
+            }
+            return slice.Data;
+        }
+
+        /// <summary>
         /// Loads data into the programmer and runs a consuming step (program, verify or blank
         /// check) over the whole region.
         /// </summary>
-        private static void Consume(AlgoFpgaApiv04 chip, DataIO.Viper.DriverBase.Driver.MemoryRegionV4 region, IConsumeDataV3 step, byte[] data)
+        public static void Consume(AlgoFpgaApiv04 chip, MemoryRegionV4 region, IConsumeDataV3 step, byte[] data)
         {
             var slice = new MultiSlice { NumberOfSlices = region.NumberOfPages, Length = data.Length, Data = data };
             Console.WriteLine("  " + step.Name);

@@ -35,6 +35,7 @@ namespace AlgoXmpXm25
         {
             _apiV04 = apiV04;
             _parms = parms;
+            pagesInRegister = numberOfPagesPerSecurityRegister;
         }
 
         public void Run()

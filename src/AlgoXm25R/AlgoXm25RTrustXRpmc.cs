@@ -87,7 +87,7 @@ namespace AlgoXmpXm25.AlgoXm25R
             // The key bytes come from the hardware security module by handle, so PrivateRpmcKey1
             // must already hold a handle the module recognises.
             byte[] aes = _params.Ref.HsmCall.getDataObject(PrivateRpmcKey1.Handle);
-            Console.WriteLine("Key: ",_api.CreateStringFromBuffer("", aes));
+            Console.WriteLine("Key: {0}", _api.CreateStringFromBuffer("", aes));
         }
 
 

@@ -1,0 +1,4 @@
+using Xunit;
+
+// The RPMC test reads the console, which all tests share.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
