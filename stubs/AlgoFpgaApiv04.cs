@@ -56,7 +56,9 @@ namespace AlgoApi
             int register = Array.IndexOf(WriteStatusOpcodes, cmd.Opcode);
             if (register >= 0)
             {
-                StatusRegisters[register] = data[0];
+                // Bits 3 to 5 of status register 2 lock the security registers for good (OTP): a
+                // write sets them but never clears them.
+                StatusRegisters[register] = (byte)(data[0] | (register == 1 ? StatusRegisters[1] & 0x38 : 0));
             }
             else if (cmd.Opcode == 0xB7)
             {
