@@ -43,7 +43,7 @@ namespace AlgoXmpXm25.Example
                 Console.WriteLine(e.Message);
                 return 1;
             }
-            catch (FormatException)
+            catch (Exception e) when (e is FormatException || e is OverflowException)
             {
             }
             Console.WriteLine(Usage);
