@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using AlgoApi;
-using AlgoXmpXm25;
 using AlgoXmpXm25.AlgoXm25R;
 using AlgoXmpXm25.Example;
 using DataIO.Viper.DriverInterface.Driver;
