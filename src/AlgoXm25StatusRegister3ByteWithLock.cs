@@ -353,7 +353,7 @@ namespace AlgoXmpXm25
 
             if ((StatusReg1 & _setBits[0]) != _setBits[0])
             {
-                errors.Add(new DriverValidationError(200, $@"Invalid value in Status Register 1 - Bit cannot be changed from 1 - Given: 0x{StatusReg1:X2}, Bits that must be '1': 0x{_setBits[0]}"));
+                errors.Add(new DriverValidationError(200, $@"Invalid value in Status Register 1 - Bit cannot be changed from 1 - Given: 0x{StatusReg1:X2}, Bits that must be '1': 0x{_setBits[0]:X2}"));
                 r = true;
             }
             // Unlike the class without lock, the must-stay bits count as allowed even when they
@@ -365,7 +365,7 @@ namespace AlgoXmpXm25
             }
             if ((StatusReg2 & _setBits[1]) != _setBits[1])
             {
-                errors.Add(new DriverValidationError(200, $@"Invalid value in Status Register 2 - Bit cannot be changed from 1 - Given: 0x{StatusReg2:X2}, Bits that must be '1': 0x{_setBits[1]}"));
+                errors.Add(new DriverValidationError(200, $@"Invalid value in Status Register 2 - Bit cannot be changed from 1 - Given: 0x{StatusReg2:X2}, Bits that must be '1': 0x{_setBits[1]:X2}"));
                 r = true;
             }
             if ((StatusReg2 | _parms.StatusRegisterMask[1]) != (_parms.StatusRegisterMask[1] | _setBits[1]))
@@ -375,7 +375,7 @@ namespace AlgoXmpXm25
             }
             if ((StatusReg3 & _setBits[2]) != _setBits[2])
             {
-                errors.Add(new DriverValidationError(200, $@"Invalid value in Status Register 3 - Bit cannot be changed from 1 - Given: 0x{StatusReg3:X2}, Bits that must be '1': 0x{_setBits[2]}"));
+                errors.Add(new DriverValidationError(200, $@"Invalid value in Status Register 3 - Bit cannot be changed from 1 - Given: 0x{StatusReg3:X2}, Bits that must be '1': 0x{_setBits[2]:X2}"));
                 r = true;
             }
             if ((StatusReg3 | _parms.StatusRegisterMask[2]) != (_parms.StatusRegisterMask[2] | _setBits[2]))
