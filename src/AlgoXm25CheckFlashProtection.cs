@@ -149,7 +149,7 @@ namespace AlgoXmpXm25
                 else
                 {
                     var getRanges = _parms.Ref.FlashSubRangeIndices.Split(',');
-                    bool writeAllowed = false;
+                    bool rangeProtected = false;
                     // The string holds start and end pairs, so the loop steps by 2. An odd count
                     // would index past the end.
                     for (int i = 0; i < getRanges.Length; i += 2)
@@ -163,12 +163,12 @@ namespace AlgoXmpXm25
                             ((uint.Parse(getRanges[i]) <= highAddressProtection) ||
                             (uint.Parse(getRanges[i + 1]) <= highAddressProtection)))
                         {
-                            writeAllowed = true;
+                            rangeProtected = true;
                             break;
                         }
                     }
 
-                    if (writeAllowed)
+                    if (rangeProtected)
                     {
                         throw new ViperException(ErrorCodes.ProtocolError,
                             string.Format("Unable to Program Flash Memory - Locked from 0x{0:X8} to 0x{1:X8}",

@@ -42,7 +42,7 @@ namespace AlgoXmpXm25
         {
             // The security-register erase takes an address length of four bytes in 4-byte mode and
             // three otherwise.
-            uint dummyClocks = (uint)(_parms.Support4ByteAddressing ? 4 : 3);
+            uint addressSize = (uint)(_parms.Support4ByteAddressing ? 4 : 3);
             SQspiCommandParameters cmd = new SQspiCommandParameters("Block Erase Command - 64K", 0xD8, 1, 1 , 1, 3,0, 0, 0x5, 0x6, 0xFFFFFFFE, 0, 0xFFFFFFFF);
 
             if(_parms.Support4ByteAddressing)
@@ -68,7 +68,7 @@ namespace AlgoXmpXm25
 
             // Erase Security Registers
             //
-            SQspiCommandParameters c1 = new SQspiCommandParameters("Erase Security Register", 0x44, 1, 1, 1, dummyClocks, 0, 0, 0x5, 0x6, 0xFE, 0, 0xFF);
+            SQspiCommandParameters c1 = new SQspiCommandParameters("Erase Security Register", 0x44, 1, 1, 1, addressSize, 0, 0, 0x5, 0x6, 0xFE, 0, 0xFF);
             // Now Erase the 1, 2, 3 security register
             SQspiCommandParameters r2 = new SQspiCommandParameters("Read Status Register 2", 0x35, 1, 1, 1, 0, 0, 0);
             byte[] d2;
