@@ -148,20 +148,20 @@ namespace AlgoXmpXm25
                 }
                 else
                 {
-                    var getRanges = _parms.Ref.FlashSubRangeIndices.Split(',');
+                    var ranges = _parms.Ref.FlashSubRangeIndices.Split(',');
                     bool rangeProtected = false;
                     // The string holds start and end pairs, so the loop steps by 2. An odd count
                     // would index past the end.
-                    for (int i = 0; i < getRanges.Length; i += 2)
+                    for (int i = 0; i < ranges.Length; i += 2)
                     {
                         // The test passes when some bound of a selected range is at or above the
                         // protected start and some bound is at or below the protected end. Any
                         // pass throws below.
-                        if(((uint.Parse(getRanges[i]) >= lowAddressProtection) ||
-                            (uint.Parse(getRanges[i + 1]) >= lowAddressProtection))
+                        if(((uint.Parse(ranges[i]) >= lowAddressProtection) ||
+                            (uint.Parse(ranges[i + 1]) >= lowAddressProtection))
                             &&
-                            ((uint.Parse(getRanges[i]) <= highAddressProtection) ||
-                            (uint.Parse(getRanges[i + 1]) <= highAddressProtection)))
+                            ((uint.Parse(ranges[i]) <= highAddressProtection) ||
+                            (uint.Parse(ranges[i + 1]) <= highAddressProtection)))
                         {
                             rangeProtected = true;
                             break;

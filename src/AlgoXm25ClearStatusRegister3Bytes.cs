@@ -51,11 +51,11 @@ namespace AlgoXmpXm25
 
             for (int r = 0; r < 3; ++r)
             {
-                SQspiCommandParameters m = new SQspiCommandParameters(string.Format("Write Status Register {0}", r + 1), (uint)cmds[r], 1, 1, 1, 0, 0, 0, 0x5, 0x6, 0xFE, 0, 0xFF);
+                SQspiCommandParameters command = new SQspiCommandParameters(string.Format("Write Status Register {0}", r + 1), (uint)cmds[r], 1, 1, 1, 0, 0, 0, 0x5, 0x6, 0xFE, 0, 0xFF);
                 byte[] wData = new byte[] { _parms.StatusRegisterDefaultValue[r] };
 
                 // Each register takes a single data byte taken from the defaults table.
-                _apiV04.WriteCmdFifoData(m, 0, wData, true, true);
+                _apiV04.WriteCmdFifoData(command, 0, wData, true, true);
             } 
 
             // Verify status register is OK
@@ -63,22 +63,22 @@ namespace AlgoXmpXm25
             cmds = new byte[3] { 0x5, 0x35, 0x15 };
             byte[] readBack = new byte[3] { 0, 0, 0 };
 
-            SQspiCommandParameters r2 = new SQspiCommandParameters("Read Status Register 2", 0x35, 1, 1, 1, 0, 0, 0);
-            byte[] dr2;
+            SQspiCommandParameters readStatusRegister2 = new SQspiCommandParameters("Read Status Register 2", 0x35, 1, 1, 1, 0, 0, 0);
+            byte[] statusRegister2;
             // The read-back check below runs only when bit 0 of status register 2 is clear;
             // otherwise the writes go unchecked.
-            _apiV04.ReadDataFifo(r2, 0, 1, 1, out dr2);
+            _apiV04.ReadDataFifo(readStatusRegister2, 0, 1, 1, out statusRegister2);
 
-            if ((dr2[0] & 0x1) == 0)
+            if ((statusRegister2[0] & 0x1) == 0)
             {
                 for (int r = 0; r < 3; ++r)
                 {
-                    SQspiCommandParameters m1 = new SQspiCommandParameters(string.Format("Read Status Register {0}", r + 1), (uint)cmds[r], 1, 1, 1, 0, 0, 0);
-                    byte[] dr;
-                    _apiV04.ReadDataFifo(m1, 0, 1, 1, out dr);
+                    SQspiCommandParameters command = new SQspiCommandParameters(string.Format("Read Status Register {0}", r + 1), (uint)cmds[r], 1, 1, 1, 0, 0, 0);
+                    byte[] statusRegister;
+                    _apiV04.ReadDataFifo(command, 0, 1, 1, out statusRegister);
 
-                    readBack[r] = dr[0];
-                    Logger.Info(string.Format("Status Register {0}: 0x{1:X2}", r + 1, dr[0]));
+                    readBack[r] = statusRegister[0];
+                    Logger.Info(string.Format("Status Register {0}: 0x{1:X2}", r + 1, statusRegister[0]));
 
                     // Bits outside StatusRegisterMask are dropped, and OTP and setBits bits are
                     // forced on, so bits the device may keep set cannot cause a false mismatch.

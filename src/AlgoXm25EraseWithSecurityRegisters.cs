@@ -68,11 +68,11 @@ namespace AlgoXmpXm25
 
             // Erase Security Registers
             //
-            SQspiCommandParameters c1 = new SQspiCommandParameters("Erase Security Register", 0x44, 1, 1, 1, addressSize, 0, 0, 0x5, 0x6, 0xFE, 0, 0xFF);
+            SQspiCommandParameters eraseSecurityRegister = new SQspiCommandParameters("Erase Security Register", 0x44, 1, 1, 1, addressSize, 0, 0, 0x5, 0x6, 0xFE, 0, 0xFF);
             // Now Erase the 1, 2, 3 security register
-            SQspiCommandParameters r2 = new SQspiCommandParameters("Read Status Register 2", 0x35, 1, 1, 1, 0, 0, 0);
-            byte[] d2;
-            _apiV04.ReadDataFifo(r2, 0, 1, 1, out d2);
+            SQspiCommandParameters readStatusRegister2 = new SQspiCommandParameters("Read Status Register 2", 0x35, 1, 1, 1, 0, 0, 0);
+            byte[] statusRegister2;
+            _apiV04.ReadDataFifo(readStatusRegister2, 0, 1, 1, out statusRegister2);
 
             // Lock bits for security registers 1, 2 and 3 are bits 3, 4 and 5 of status register
             // 2; the mask is shifted left once per register.
@@ -80,12 +80,12 @@ namespace AlgoXmpXm25
 
             for (uint e = 1; e < 4; ++e)
             {
-                if ( (d2[0] & SecurityRegisterOtpMask) ==0)
+                if ( (statusRegister2[0] & SecurityRegisterOtpMask) ==0)
                 {
                     // Security register e is addressed at e * 4096, so register 3 sits at 0x3000.
                     uint memoryAddress = (uint)e * 4096;
 
-                    _apiV04.EraseDevice(c1, 1, (uint)(pagesInRegister * _parms.OtpPageSize), memoryAddress, (uint)(pagesInRegister * _parms.OtpPageSize));
+                    _apiV04.EraseDevice(eraseSecurityRegister, 1, (uint)(pagesInRegister * _parms.OtpPageSize), memoryAddress, (uint)(pagesInRegister * _parms.OtpPageSize));
                     spiApiResponse response = _apiV04.EndVerifyData(20 * 1000);
                     if (response.Fail)
                     {

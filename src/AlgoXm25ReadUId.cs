@@ -40,9 +40,9 @@ namespace AlgoXmpXm25
         {
             Logger.Info("Read Unique ID on Device");
             // The last argument supplies 32 dummy clocks between the command and the ID bytes.
-            SQspiCommandParameters m = new SQspiCommandParameters("Read Unique ID Number", 0x4B, 1, 1, 1, 0, 0, 32);
+            SQspiCommandParameters command = new SQspiCommandParameters("Read Unique ID Number", 0x4B, 1, 1, 1, 0, 0, 32);
             byte[] dat;
-            if (_apiV04.ReadDataFifo(m, 0, 1, 8, out dat).Fail)
+            if (_apiV04.ReadDataFifo(command, 0, 1, 8, out dat).Fail)
             {
                 throw new ViperException(ErrorCodes.DeviceReadStatusFail, "Read Unique ID Error !!! ");
             }

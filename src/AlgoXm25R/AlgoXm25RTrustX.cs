@@ -208,19 +208,19 @@ namespace AlgoXmpXm25.AlgoXm25R
         public object GetUseCaseMechanism(string key)
         {
 
-            IMechanism getMechanm;
+            IMechanism mechanism;
             // A missing key returns null instead of throwing, and so does a lookup before Init
             // fills the dictionaries.
-            if (!TrustxMechanisms.TryGetValue(key, out getMechanm)) { return null; }
-            return getMechanm;
+            if (!TrustxMechanisms.TryGetValue(key, out mechanism)) { return null; }
+            return mechanism;
 
         }
 
         public object GetUseCaseObjectTemplate(string key)
         {
-            List<IObjectAttribute> getAttr;
-            if (!TrustxAttributes.TryGetValue(key, out getAttr)) { return null; }
-            return getAttr;
+            List<IObjectAttribute> attributes;
+            if (!TrustxAttributes.TryGetValue(key, out attributes)) { return null; }
+            return attributes;
         }
     }
 }
