@@ -135,7 +135,7 @@ namespace AlgoXmpXm25
             // Sets lowAddressProtection and highAddressProtection as a side effect, and returns
             // false when nothing is protected.
             var protectedRange = DetermineProtectedRange(statusRegister1, statusRegister2);
-            if (protectedRange == true )
+            if (protectedRange)
             {
                 // When the whole array is protected, any flash range is rejected without comparing
                 // ranges.
@@ -189,7 +189,7 @@ namespace AlgoXmpXm25
             {
                 // The size doubles from 64 KB per step: value 3 gives 65536 * 4 = 256 KB. Values
                 // of 6 and above reach or exceed 2 MB and are clamped to the flash size.
-                protectedAreaSize = (long)65536 * (long)Math.Pow(2, bpBits - 1);
+                protectedAreaSize = 65536 * (long)Math.Pow(2, bpBits - 1);
                 if (protectedAreaSize > flashRegionSize)
                     protectedAreaSize = flashRegionSize;
             }

@@ -18,7 +18,6 @@ namespace AlgoXmpXm25
         private IAlgoFpgaV04 _apiV04;
         private AlgoXm25AlgorithmSettings _parms;
         private byte[] _setBits;
-        private uint pagesInRegister;
 
         public bool Optional { get { return false; } }
 
@@ -51,7 +50,7 @@ namespace AlgoXmpXm25
 
             for (int r = 0; r < 3; ++r)
             {
-                SQspiCommandParameters command = new SQspiCommandParameters(string.Format("Write Status Register {0}", r + 1), (uint)cmds[r], 1, 1, 1, 0, 0, 0, 0x5, 0x6, 0xFE, 0, 0xFF);
+                SQspiCommandParameters command = new SQspiCommandParameters(string.Format("Write Status Register {0}", r + 1), cmds[r], 1, 1, 1, 0, 0, 0, 0x5, 0x6, 0xFE, 0, 0xFF);
                 byte[] wData = new byte[] { _parms.StatusRegisterDefaultValue[r] };
 
                 // Each register takes a single data byte taken from the defaults table.
@@ -73,7 +72,7 @@ namespace AlgoXmpXm25
             {
                 for (int r = 0; r < 3; ++r)
                 {
-                    SQspiCommandParameters command = new SQspiCommandParameters(string.Format("Read Status Register {0}", r + 1), (uint)cmds[r], 1, 1, 1, 0, 0, 0);
+                    SQspiCommandParameters command = new SQspiCommandParameters(string.Format("Read Status Register {0}", r + 1), cmds[r], 1, 1, 1, 0, 0, 0);
                     byte[] statusRegister;
                     _apiV04.ReadDataFifo(command, 0, 1, 1, out statusRegister);
 
@@ -84,7 +83,7 @@ namespace AlgoXmpXm25
                     // forced on, so bits the device may keep set cannot cause a false mismatch.
                     // Example: read 0x43, mask 0x3C, OTP 0x00, setBits 0x00 gives 0x00, which must
                     // equal the default.
-                    if ((byte)(readBack[r] & _parms.StatusRegisterMask[r] | _parms.Xm25StatusRegisterOtpBits[r] | _setBits[r]) != (_parms.StatusRegisterDefaultValue[r] | _parms.Xm25StatusRegisterOtpBits[r]))
+                    if ((readBack[r] & _parms.StatusRegisterMask[r] | _parms.Xm25StatusRegisterOtpBits[r] | _setBits[r]) != (_parms.StatusRegisterDefaultValue[r] | _parms.Xm25StatusRegisterOtpBits[r]))
                     {
                         throw new ViperException(ErrorCodes.DeviceProgramFlashSectionFail, string.Format("Write Status Register {0} Error - Values do not match - Expected: 0x{1:X2}, Actual: 0x{2:X2}", r + 1, _parms.StatusRegisterDefaultValue[r], readBack[r]));
                     }

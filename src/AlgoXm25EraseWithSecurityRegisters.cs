@@ -83,7 +83,7 @@ namespace AlgoXmpXm25
                 if ( (statusRegister2[0] & SecurityRegisterOtpMask) ==0)
                 {
                     // Security register e is addressed at e * 4096, so register 3 sits at 0x3000.
-                    uint memoryAddress = (uint)e * 4096;
+                    uint memoryAddress = e * 4096;
 
                     _apiV04.EraseDevice(eraseSecurityRegister, 1, (uint)(pagesInRegister * _parms.OtpPageSize), memoryAddress, (uint)(pagesInRegister * _parms.OtpPageSize));
                     spiApiResponse response = _apiV04.EndVerifyData(20 * 1000);

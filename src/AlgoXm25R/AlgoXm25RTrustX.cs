@@ -88,7 +88,7 @@ namespace AlgoXmpXm25.AlgoXm25R
             HsmCall = new AlgoHsmCall(this);
 
             // Execution flow type, each driver can only handle ONE job process, otherwise driver must fail in Test Method.
-            JobProcessEnum = (Enum)JobProgVerifyProcessXm25RTrustX.SecureProgramVerify;
+            JobProcessEnum = JobProgVerifyProcessXm25RTrustX.SecureProgramVerify;
         }
 
         public int CertificateSize { get; set; }
@@ -155,9 +155,7 @@ namespace AlgoXmpXm25.AlgoXm25R
 
         public override string CollectDeviceInfo()
         {
-            AlgoFpgaApi api = FpgaApiV04;
-
-            var parms = new { UniqueId = api.CreateStringFromBuffer("", Parameters.UniqueId) };
+            var parms = new { UniqueId = FpgaApiV04.CreateStringFromBuffer("", Parameters.UniqueId) };
 
             // An empty object still serializes as {}, so the U2fTotpKey field is always present in
             // the JSON.

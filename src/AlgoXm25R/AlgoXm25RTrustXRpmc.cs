@@ -67,10 +67,10 @@ namespace AlgoXmpXm25.AlgoXm25R
             _params = parameters;
             // All four keys share the same template and owner settings, so a change to one line
             // should be mirrored in the other three.
-            PrivateRpmcKey1 = new KeySpecialFeature(SecurityDataUser.Application, true) { UseCaseTemplateKey = ("AES_KEY_TEMPLATE") };
-            PrivateRpmcKey2 = new KeySpecialFeature(SecurityDataUser.Application, true) { UseCaseTemplateKey = ("AES_KEY_TEMPLATE") };
-            PrivateRpmcKey3 = new KeySpecialFeature(SecurityDataUser.Application, true) { UseCaseTemplateKey = ("AES_KEY_TEMPLATE") };
-            PrivateRpmcKey4 = new KeySpecialFeature(SecurityDataUser.Application, true) { UseCaseTemplateKey = ("AES_KEY_TEMPLATE") };
+            PrivateRpmcKey1 = new KeySpecialFeature(SecurityDataUser.Application, true) { UseCaseTemplateKey = "AES_KEY_TEMPLATE" };
+            PrivateRpmcKey2 = new KeySpecialFeature(SecurityDataUser.Application, true) { UseCaseTemplateKey = "AES_KEY_TEMPLATE" };
+            PrivateRpmcKey3 = new KeySpecialFeature(SecurityDataUser.Application, true) { UseCaseTemplateKey = "AES_KEY_TEMPLATE" };
+            PrivateRpmcKey4 = new KeySpecialFeature(SecurityDataUser.Application, true) { UseCaseTemplateKey = "AES_KEY_TEMPLATE" };
         }
 
 
